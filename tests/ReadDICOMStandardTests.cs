@@ -16,7 +16,7 @@ namespace test
 
         private static String Rows(params String[] lines)
         {
-            String path = Path.GetTempFileName();
+            String path = Path.Combine(AppContext.BaseDirectory, "rows.txt");
             File.WriteAllLines(path, lines);
             return path;
         }
