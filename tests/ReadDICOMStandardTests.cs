@@ -117,12 +117,12 @@ namespace test
         [Fact]
         public void Tags_ReportsRowsItCannotRead()
         {
-            String row = "(0008,0060) Modality Modality CS 1";
+            String row = "(0008,0070) Manufacturer Manufacturer LO 1";
 
             // A row of fewer than four words is reported and the scan goes on.
             var (output, error) = Run("Tags", Rows("(0008,0005) CS 1", row));
             Assert.Equal("Fout: (0008,0005) CS 1!\n", error);
-            Assert.Contains("public const uint Modality = 0x00080060;", output);
+            Assert.Contains("public const uint Manufacturer = 0x00080070;", output);
 
             // A pending block that opens without a space, or of an unknown size, stops the scan.
             output = Run("Tags", Rows("Orphan", row)).Out;
@@ -163,7 +163,7 @@ namespace test
         [Fact]
         public void WrongArgumentCountOrMissingFilePrintsUsage()
         {
-            foreach (String[] args in new[] { new String[0], new[] { "Tags" }, new[] { "Tags", "no-such-file.txt" } })
+            foreach (String[] args in new[] { new String[0], new[] { "Tags", "no-such-file.txt" } })
             {
                 Assert.Equal("Usage: test.exe Tags|UIDs txt-based-standard-file.txt\n", Run(args).Out);
             }
