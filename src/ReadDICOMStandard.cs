@@ -70,9 +70,9 @@ namespace test
 
             if (String.Compare(args[0], "Tags", true) == 0)
             {
-                Dictionary<String, List<String>> toHandle =
+                Dictionary<String, List<String>> tagsByVR =
                     new Dictionary<string, List<string>>();
-                Dictionary<String, List<String>> toHandle2 =
+                Dictionary<String, List<String>> specialTagsByVR =
                     new Dictionary<string, List<string>>();
                 List<String> groupsToHandle = new List<string>();
                 string line;
@@ -243,21 +243,21 @@ namespace test
                                 // listed apart from single tags.
                                 if (words[0].Contains("X") || words[0].Contains("x"))
                                 {
-                                    if (!toHandle2.ContainsKey(vr))
+                                    if (!specialTagsByVR.ContainsKey(vr))
                                     {
-                                        toHandle2.Add(vr, new List<string>());
+                                        specialTagsByVR.Add(vr, new List<string>());
                                     }
 
-                                    toHandle2[vr].Add(element);
+                                    specialTagsByVR[vr].Add(element);
                                 }
                                 else
                                 {
-                                    if (!toHandle.ContainsKey(vr))
+                                    if (!tagsByVR.ContainsKey(vr))
                                     {
-                                        toHandle.Add(vr, new List<string>());
+                                        tagsByVR.Add(vr, new List<string>());
                                     }
 
-                                    toHandle[vr].Add(element);
+                                    tagsByVR[vr].Add(element);
                                 }
                             }
                         }
@@ -285,22 +285,22 @@ namespace test
                 Console.WriteLine();
                 // Each VR group becomes a run of case labels falling through to one return, ready
                 // to paste into a switch.
-                foreach (String key in toHandle.Keys)
+                foreach (String key in tagsByVR.Keys)
                 {
-                    foreach (String item in toHandle[key])
+                    foreach (String item in tagsByVR[key])
                     {
                         Console.WriteLine("\t\t\t\tcase Tags.{0}:", item);
                     }
                     Console.WriteLine("\t\t\t\t\treturn VRs.{0};", key);
                     Console.WriteLine();
                 }
-                if (toHandle2.Count > 0)
+                if (specialTagsByVR.Count > 0)
                 {
                     Console.WriteLine();
                     Console.WriteLine("Special VRs:");
-                    foreach (String key in toHandle2.Keys)
+                    foreach (String key in specialTagsByVR.Keys)
                     {
-                        foreach (String item in toHandle2[key])
+                        foreach (String item in specialTagsByVR[key])
                         {
                             Console.WriteLine("\t\t\t\tcase Tags.{0}:", item);
                         }
@@ -311,7 +311,7 @@ namespace test
             }
             else if (String.Compare(args[0], "UIDs", true) == 0)
             {
-                Dictionary<String, List<String>> toHandle =
+                Dictionary<String, List<String>> uidsByType =
                     new Dictionary<string, List<string>>();
                 foreach (String item in File.ReadAllLines(args[1]))
                 {
@@ -333,15 +333,15 @@ namespace test
                                               ReduceName(name), uid);
                             Console.WriteLine();
 
-                            if (!toHandle.ContainsKey(type))
+                            if (!uidsByType.ContainsKey(type))
                             {
-                                toHandle.Add(type, new List<string>());
+                                uidsByType.Add(type, new List<string>());
                             }
 
                             // The same reduced name is used for the constant, so each group entry
                             // refers to an emitted constant; two names that reduce alike would
                             // give duplicate constants.
-                            toHandle[type].Add(ReduceName(name));
+                            uidsByType[type].Add(ReduceName(name));
                         }
                         else
                         {
@@ -353,11 +353,11 @@ namespace test
                 Console.WriteLine();
                 Console.WriteLine("UID Groups:");
                 Console.WriteLine();
-                foreach (String key in toHandle.Keys)
+                foreach (String key in uidsByType.Keys)
                 {
                     Console.WriteLine("\t{0}:", key);
                     Console.WriteLine();
-                    foreach (String item in toHandle[key])
+                    foreach (String item in uidsByType[key])
                     {
                         Console.WriteLine("\t\tUIDs.{0},", item);
                     }
