@@ -74,7 +74,7 @@ namespace test
                     new Dictionary<string, List<string>>();
                 Dictionary<String, List<String>> specialTagsByVR =
                     new Dictionary<string, List<string>>();
-                List<String> groupsToHandle = new List<string>();
+                List<String> pendingLines = new List<string>();
                 string line;
                 foreach (String item in File.ReadAllLines(args[1]))
                 {
@@ -88,72 +88,72 @@ namespace test
                         // A pending block that opens with "See Note" carries that note over two
                         // lines; both are dropped before the count checks, so 2, 4, 5 and 6 refer
                         // to the remaining lines.
-                        if (groupsToHandle.Count >= 2)
+                        if (pendingLines.Count >= 2)
                         {
-                            if (groupsToHandle[0].Contains("See Note"))
+                            if (pendingLines[0].Contains("See Note"))
                             {
-                                groupsToHandle.RemoveAt(0);
-                                groupsToHandle.RemoveAt(0);
+                                pendingLines.RemoveAt(0);
+                                pendingLines.RemoveAt(0);
                             }
                         }
 
-                        if (groupsToHandle.Count > 0)
+                        if (pendingLines.Count > 0)
                         {
-                            int index = groupsToHandle[0].IndexOf(' ');
-                            if (index >= 0 && index < groupsToHandle[0].Length)
+                            int index = pendingLines[0].IndexOf(' ');
+                            if (index >= 0 && index < pendingLines[0].Length)
                             {
                                 // Four pending lines: name and keyword spill onto a second line,
                                 // VR and VM follow; the first line's first word stays first and
                                 // the second line is spliced in before its remainder.
-                                if (groupsToHandle.Count == 4)
+                                if (pendingLines.Count == 4)
                                 {
-                                    line = item + " " + groupsToHandle[2] + " "
-                                           + groupsToHandle[3] + " " +
-                                           groupsToHandle[0].Substring(0, index) +
-                                           groupsToHandle[1] +
-                                           groupsToHandle[0].Substring(index);
+                                    line = item + " " + pendingLines[2] + " "
+                                           + pendingLines[3] + " " +
+                                           pendingLines[0].Substring(0, index) +
+                                           pendingLines[1] +
+                                           pendingLines[0].Substring(index);
 
-                                    groupsToHandle.Clear();
+                                    pendingLines.Clear();
                                 }
-                                else if (groupsToHandle.Count == 2)
+                                else if (pendingLines.Count == 2)
                                 {
-                                    line = item + " " + groupsToHandle[0];
-                                    groupsToHandle.Clear();
+                                    line = item + " " + pendingLines[0];
+                                    pendingLines.Clear();
                                 }
-                                else if (groupsToHandle.Count == 6)
+                                else if (pendingLines.Count == 6)
                                 {
-                                    line = item + " " + groupsToHandle[3] + " "
-                                           + groupsToHandle[4] + " " +
-                                           groupsToHandle[5] + " " +
-                                           groupsToHandle[0].Substring(0, index) +
-                                           groupsToHandle[1] +
-                                           groupsToHandle[2] +
-                                           groupsToHandle[0].Substring(index);
+                                    line = item + " " + pendingLines[3] + " "
+                                           + pendingLines[4] + " " +
+                                           pendingLines[5] + " " +
+                                           pendingLines[0].Substring(0, index) +
+                                           pendingLines[1] +
+                                           pendingLines[2] +
+                                           pendingLines[0].Substring(index);
 
-                                    groupsToHandle.Clear();
+                                    pendingLines.Clear();
                                 }
-                                else if (groupsToHandle.Count == 5)
+                                else if (pendingLines.Count == 5)
                                 {
-                                    if (groupsToHandle[2].Contains(" "))
+                                    if (pendingLines[2].Contains(" "))
                                     {
-                                        line = item + " " + groupsToHandle[2] + " "
-                                               + groupsToHandle[3] + " " +
-                                               groupsToHandle[4] + " " +
-                                               groupsToHandle[0].Substring(0, index) +
-                                               groupsToHandle[1] +
-                                               groupsToHandle[0].Substring(index);
+                                        line = item + " " + pendingLines[2] + " "
+                                               + pendingLines[3] + " " +
+                                               pendingLines[4] + " " +
+                                               pendingLines[0].Substring(0, index) +
+                                               pendingLines[1] +
+                                               pendingLines[0].Substring(index);
                                     }
                                     else
                                     {
-                                        line = item + " " + groupsToHandle[3] + " "
-                                               + groupsToHandle[4] + " " +
-                                               groupsToHandle[0].Substring(0, index) +
-                                               groupsToHandle[1] +
-                                               groupsToHandle[2] +
-                                               groupsToHandle[0].Substring(index);
+                                        line = item + " " + pendingLines[3] + " "
+                                               + pendingLines[4] + " " +
+                                               pendingLines[0].Substring(0, index) +
+                                               pendingLines[1] +
+                                               pendingLines[2] +
+                                               pendingLines[0].Substring(index);
                                     }
 
-                                    groupsToHandle.Clear();
+                                    pendingLines.Clear();
                                 }
                                 else
                                 {
@@ -276,7 +276,7 @@ namespace test
                             !Regex.IsMatch(item, "Data Dictionary Page [0-9]+$",
                                            RegexOptions.Compiled))
                         {
-                            groupsToHandle.Add(item);
+                            pendingLines.Add(item);
                         }
                     }
                 }
